@@ -25,4 +25,12 @@ public class DifficultyProgress : MonoBehaviour {
         }
         progressText.text = (totalStarsInDifficulty * 100 / maxStarsInDifficulty) + "%";
     }
+
+    /// <summary>
+    /// Called by this button. Saves difficultyOfButton as the difficulty that the level list and
+    /// the races read.
+    /// </summary>
+    public void SelectDifficulty() {
+        PlayerPrefs.SetString("difficulty", difficultyOfButton);
+    }
 }
