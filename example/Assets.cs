@@ -69,7 +69,7 @@ public static class Assets
         stats.driveForces = Grades(3000f * grade, 300f);
         stats.brakeForces = Grades(6000f * grade, 300f);
         stats.reverseForces = Grades(2000f * grade, 200f);
-        stats.turnTorques = Grades(10000f * grade, 1000f);
+        stats.turnTorques = Grades(40000f * grade, 4000f);
         stats.turnDiameters = Grades(30f / grade, -2f);
         stats.maxSpeeds = Grades(108f * grade, 10f);
         stats.accelerationTimes = Grades(6f / grade, -0.5f);
@@ -90,7 +90,7 @@ public static class Assets
     }
 
     /// <summary>
-    /// One car: a body box, four springs with wheel spheres (front right, front left, back right,
+    /// One car, its root on the ground under it: a body box, four springs with wheel spheres (front right, front left, back right,
     /// back left), wheels, a centre of mass, a camera target and the AI's helpers. The AI input
     /// comes before the controller, so its steering is set before the controller reads it.
     /// </summary>
@@ -103,7 +103,9 @@ public static class Assets
         Rigidbody rb = car.AddComponent<Rigidbody>();
         rb.mass = 1000f;
         BoxCollider body = car.AddComponent<BoxCollider>();
-        body.center = new Vector3(0f, 0.2f, 0f);
+        // The springs rest at this height, slightly compressed under the car's weight.
+        float lift = 0.875f;
+        body.center = new Vector3(0f, lift + 0.2f, 0f);
         body.size = new Vector3(1.8f, 0.6f, 4f);
         CarAiInput ai = car.AddComponent<CarAiInput>();
         CarController cc = car.AddComponent<CarController>();
@@ -111,21 +113,21 @@ public static class Assets
         PositionTracker tracker = car.AddComponent<PositionTracker>();
         SparksOnCollissions sparksScript = car.AddComponent<SparksOnCollissions>();
 
-        GameObject centerOfMass = Child("CenterOfMass", car.transform, new Vector3(0f, -0.3f, 0f));
+        GameObject centerOfMass = Child("CenterOfMass", car.transform, new Vector3(0f, lift - 0.3f, 0f));
         GameObject[] springs = new GameObject[4];
         GameObject[] wheels = new GameObject[4];
         for (int i = 0; i < 4; i++)
         {
-            Vector3 at = new Vector3(i % 2 == 0 ? 0.8f : -0.8f, 0f, i < 2 ? 1.4f : -1.4f);
+            Vector3 at = new Vector3(i % 2 == 0 ? 0.8f : -0.8f, lift, i < 2 ? 1.4f : -1.4f);
             springs[i] = Child("Spring" + i, car.transform, at);
             springs[i].layer = carLayer;
             springs[i].AddComponent<SphereCollider>().radius = 0.35f;
             wheels[i] = Child("Wheel" + i, car.transform, at);
         }
-        Child("CameraTarget", car.transform, new Vector3(0f, 1f, 2f)).tag = "CameraTarget";
+        Child("CameraTarget", car.transform, new Vector3(0f, lift + 1f, 2f)).tag = "CameraTarget";
         Transform[] origins = new Transform[4];
         for (int i = 0; i < 4; i++)
-            origins[i] = Child("RaycastOrigin" + i, car.transform, new Vector3(0f, 0.3f, i < 2 ? 1.5f : -1.5f)).transform;
+            origins[i] = Child("RaycastOrigin" + i, car.transform, new Vector3(0f, lift + 0.3f, i < 2 ? 1.5f : -1.5f)).transform;
 
         cc.rb = rb;
         cc.centerOfMassObj = centerOfMass;
@@ -146,13 +148,14 @@ public static class Assets
         cc.reverseForce = 2000f;
         cc.distanceUnderCOMForForce = 0.3f;
         cc.distanceUnderCOMForFriction = 0.3f;
-        cc.turnTorque = 10000f;
-        cc.minimumSpeedForNormalTurn = 5f;
+        cc.turnTorque = 40000f;
+        // Below this speed the turn torque grows with speed, so a steady tilt holds one radius.
+        cc.minimumSpeedForNormalTurn = 50f;
         cc.dragCoefficient = 0.5f;
         cc.forwardFriction = 100f;
-        cc.sidewaysFriction = 1000f;
+        cc.sidewaysFriction = 2000f;
         cc.airStabilisingTorque = 500f;
-        cc.angularLerpTo0 = new Vector3(0.05f, 0.1f, 0.05f);
+        cc.angularLerpTo0 = new Vector3(0.05f, 0.2f, 0.05f);
         cc.health = 100f;
         cc.damageMultiplier = 1f;
         cc.useEffects = true;

@@ -195,7 +195,7 @@ public class OnScreenUI : MonoBehaviour
         }
         else
         {
-            timeLead = -1f;
+            timeLead = -diff;
         }
         // Rounded to tenths: diff 2.46 gives 25, shown as "2.5".
         int diffInMiliSec = Mathf.RoundToInt(diff * 10);
