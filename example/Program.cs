@@ -34,6 +34,7 @@ public static class Program
     {
         output = writer;
         Host.log = writer;
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Host.UsePrefsFile(prefsFile);
         UnityEngine.Random.InitState(1);
         foreach (KeyCode key in Enum.GetValues(typeof(KeyCode)))
@@ -173,10 +174,14 @@ public static class Program
     {
         if (value == null || (value is UnityEngine.Object o && o == null))
             return "None";
+        if (value is UnityEngine.Object named)
+            return named.name;
         if (value is string s)
             return "\"" + s.Replace("\n", "\\n") + "\"";
         if (value is float f)
             return f.ToString("0.###", CultureInfo.InvariantCulture);
+        if (value is Array grid && grid.Rank > 1)
+            return grid.GetType().GetElementType().Name + "[" + string.Join(",", Enumerable.Range(0, grid.Rank).Select(grid.GetLength)) + "]";
         if (value is System.Collections.IEnumerable list)
             return "[" + string.Join(", ", list.Cast<object>().Select(Describe)) + "]";
         return Convert.ToString(value, CultureInfo.InvariantCulture);

@@ -34,8 +34,11 @@ public static partial class Scenes
         }
     }
 
-    /// <summary>Ground, off-track areas, waypoints with their target speeds, checkpoints and trees.</summary>
-    private static WaypointSpeeds BuildTrack(bool walls)
+    /// <summary>
+    /// Ground, off-track areas, waypoints with their target speeds and trees; checkpoints for a
+    /// race, or walls at the edges for recording.
+    /// </summary>
+    private static WaypointSpeeds BuildTrack(bool recording)
     {
         Ring("Track", "Ground", TrackRadius, TrackWidth, 1f, 0f, 48);
         Ring("Infield", "OutsideOfTrack", 33f, 14f, 1f, -1f, 36);
@@ -43,7 +46,7 @@ public static partial class Scenes
         GameObject middle = Node("Middle", null, new Vector3(0f, -1.5f, 0f));
         middle.layer = LayerMask.NameToLayer("OutsideOfTrack");
         middle.AddComponent<BoxCollider>().size = new Vector3(40f, 1f, 40f);
-        if (walls)
+        if (recording)
         {
             Ring("InnerWall", "EdgeOfTrackCollider", TrackRadius - TrackWidth / 2f - 0.5f, 1f, 1.5f, 1.5f, 64);
             Ring("OuterWall", "EdgeOfTrackCollider", TrackRadius + TrackWidth / 2f + 0.5f, 1f, 1.5f, 1.5f, 64);
@@ -66,7 +69,7 @@ public static partial class Scenes
         }
 
         Transform checkpoints = Node("Checkpoints", null, Vector3.zero).transform;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < (recording ? 0 : 4); i++)
         {
             float angle = i * (float)Math.PI / 2f;
             GameObject checkpoint = Node(i.ToString(), checkpoints, OnTrack(TrackRadius, angle, 2f));
