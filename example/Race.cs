@@ -96,7 +96,7 @@ public static partial class Scenes
         BuildTrack(false);
         Transform canvas = Ui("Canvas", null).transform;
 
-        GameObject cameraObject = Node("Main Camera", null, Vector3.zero);
+        GameObject cameraObject = Node("MainCamera", null, Vector3.zero);
         cameraObject.tag = "MainCamera";
         cameraObject.AddComponent<Camera>();
         CameraFollow follow = cameraObject.AddComponent<CameraFollow>();

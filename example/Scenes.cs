@@ -43,7 +43,7 @@ public static partial class Scenes
 
     private static void BuildMenu()
     {
-        Node("Main Camera", null, new Vector3(0f, 2f, -8f)).AddComponent<Camera>().tag = "MainCamera";
+        Node("MainCamera", null, new Vector3(0f, 2f, -8f)).AddComponent<Camera>().tag = "MainCamera";
         Transform canvas = Ui("Canvas", null).transform;
 
         FirstScreenText title = Ui("Title", canvas).AddComponent<FirstScreenText>();
