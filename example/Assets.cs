@@ -81,14 +81,6 @@ public static class Assets
         return new List<float> { first, first + step, first + 2f * step, first + 3f * step };
     }
 
-    private static GameObject Child(string name, Transform parent, Vector3 at)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = at;
-        return go;
-    }
-
     /// <summary>
     /// One car, its root on the ground under it: a body box, four springs with wheel spheres (front right, front left, back right,
     /// back left), wheels, a centre of mass, a camera target and the AI's helpers. The AI input
@@ -113,21 +105,21 @@ public static class Assets
         PositionTracker tracker = car.AddComponent<PositionTracker>();
         SparksOnCollissions sparksScript = car.AddComponent<SparksOnCollissions>();
 
-        GameObject centerOfMass = Child("CenterOfMass", car.transform, new Vector3(0f, lift - 0.3f, 0f));
+        GameObject centerOfMass = Scenes.Node("CenterOfMass", car.transform, new Vector3(0f, lift - 0.3f, 0f));
         GameObject[] springs = new GameObject[4];
         GameObject[] wheels = new GameObject[4];
         for (int i = 0; i < 4; i++)
         {
             Vector3 at = new Vector3(i % 2 == 0 ? 0.8f : -0.8f, lift, i < 2 ? 1.4f : -1.4f);
-            springs[i] = Child("Spring" + i, car.transform, at);
+            springs[i] = Scenes.Node("Spring" + i, car.transform, at);
             springs[i].layer = carLayer;
             springs[i].AddComponent<SphereCollider>().radius = 0.35f;
-            wheels[i] = Child("Wheel" + i, car.transform, at);
+            wheels[i] = Scenes.Node("Wheel" + i, car.transform, at);
         }
-        Child("CameraTarget", car.transform, new Vector3(0f, lift + 1f, 2f)).tag = "CameraTarget";
+        Scenes.Node("CameraTarget", car.transform, new Vector3(0f, lift + 1f, 2f)).tag = "CameraTarget";
         Transform[] origins = new Transform[4];
         for (int i = 0; i < 4; i++)
-            origins[i] = Child("RaycastOrigin" + i, car.transform, new Vector3(0f, lift + 0.3f, i < 2 ? 1.5f : -1.5f)).transform;
+            origins[i] = Scenes.Node("RaycastOrigin" + i, car.transform, new Vector3(0f, lift + 0.3f, i < 2 ? 1.5f : -1.5f)).transform;
 
         cc.rb = rb;
         cc.centerOfMassObj = centerOfMass;
@@ -165,8 +157,8 @@ public static class Assets
         ai.wayPointTargets = new List<Transform>();
         ai.rb = rb;
         ai.carController = cc;
-        ai.helperTransform = Child("Helper", car.transform, Vector3.zero).transform;
-        ai.helperTransform2 = Child("Helper2", car.transform, Vector3.zero).transform;
+        ai.helperTransform = Scenes.Node("Helper", car.transform, Vector3.zero).transform;
+        ai.helperTransform2 = Scenes.Node("Helper2", car.transform, Vector3.zero).transform;
         ai.stepSize = 15f;
         ai.helperTransformPositioning = 0.3f;
         ai.degreesForFullHorizontalInput = 45f;

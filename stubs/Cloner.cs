@@ -30,7 +30,7 @@ namespace UnityEngine
                 copy.transform.position = position;
                 copy.transform.rotation = rotation;
             }
-            Host.Instantiated(copy);
+            Host.Activated(copy);
             return (T)map[original];
         }
 

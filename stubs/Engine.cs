@@ -91,8 +91,6 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
 
-        public GameObject gameObject => this;
-
         public string tag
         {
             get { return objectTag; }
@@ -308,10 +306,6 @@ namespace UnityEngine
                 rotation = worldRotation;
             }
         }
-
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
 
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
 

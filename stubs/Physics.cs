@@ -181,7 +181,6 @@ namespace UnityEngine
         public Vector3 point;
         public Vector3 normal;
         public float distance;
-        public Collider collider;
     }
 
     public struct ContactPoint
@@ -189,18 +188,14 @@ namespace UnityEngine
         public Vector3 point;
         public Vector3 normal;
         public Collider thisCollider;
-        public Collider otherCollider;
     }
 
     public class Collision
     {
         public Collider collider;
-        public Rigidbody rigidbody;
         public ContactPoint[] contacts;
         public Vector3 impulse;
         public Vector3 relativeVelocity;
-
-        public GameObject gameObject => collider.gameObject;
     }
 
     /// <summary>Unity's built-in layers, and the project's own from its ProjectSettings/Layers.txt.</summary>
@@ -274,7 +269,7 @@ namespace UnityEngine
                 {
                     best = distance;
                     found = true;
-                    hit = new RaycastHit { point = origin + d * distance, normal = normal, distance = distance, collider = c };
+                    hit = new RaycastHit { point = origin + d * distance, normal = normal, distance = distance };
                 }
             }
             return found;
@@ -602,12 +597,12 @@ namespace UnityEngine
                     total += impulse;
                 }
             }
-            ContactPoint[] contacts = points.ConvertAll(p => new ContactPoint { point = p, normal = normal, thisCollider = ca, otherCollider = cb }).ToArray();
-            events.Add((a, new Collision { collider = cb, rigidbody = b, contacts = contacts, impulse = total, relativeVelocity = relative }));
+            ContactPoint[] contacts = points.ConvertAll(p => new ContactPoint { point = p, normal = normal, thisCollider = ca }).ToArray();
+            events.Add((a, new Collision { collider = cb, contacts = contacts, impulse = total, relativeVelocity = relative }));
             if (b != null)
             {
-                ContactPoint[] mirrored = points.ConvertAll(p => new ContactPoint { point = p, normal = -normal, thisCollider = cb, otherCollider = ca }).ToArray();
-                events.Add((b, new Collision { collider = ca, rigidbody = a, contacts = mirrored, impulse = -total, relativeVelocity = -relative }));
+                ContactPoint[] mirrored = points.ConvertAll(p => new ContactPoint { point = p, normal = -normal, thisCollider = cb }).ToArray();
+                events.Add((b, new Collision { collider = ca, contacts = mirrored, impulse = -total, relativeVelocity = -relative }));
             }
         }
 

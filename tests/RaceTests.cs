@@ -209,7 +209,7 @@ public class RaceTests
         game.Do("wait 0.5");
         float health = PlayerCar.health;
         Assert.InRange(health, 1f, Assets.carStats[16].healths[0] - 5f);
-        Assert.True(Game.Find("SparksParent").transform.childCount > 0);
+        Assert.NotEmpty(Game.All("Sparks(Clone)"));
         Assert.True(Game.Get<Skidmarks>("SkidMarks").numberOfMarks > 0);
         other.transform.position += Vector3.up * 50f;
         rb.constraints = RigidbodyConstraints.FreezeAll;
