@@ -281,6 +281,9 @@ public class RaceTests
         Assert.Equal(1, PlayerPrefs.GetInt("0easystar2"));
         Assert.Equal(0, PlayerPrefs.GetInt("gamesWithoutWin"));
         Assert.All(result.starImages, star => Assert.Equal(Assets.yellowStar, star.sprite));
+        game.Do("wait 40");
+        Assert.All(Opponents, car => Assert.Equal(0.3f, car.GetComponent<CarAiInput>().maxVerticalInput));
+        Assert.All(Opponents, car => Assert.True(car.GetComponent<PositionTracker>().currentLap >= 3));
         Assert.Contains("Analytics: level_start Level_0", game.Everything);
         Assert.Contains("Analytics: level_complete Level_0", game.Everything);
         Assert.DoesNotContain("Exception", game.Everything);
