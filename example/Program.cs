@@ -154,12 +154,16 @@ public static class Program
         }
     }
 
-    /// <summary>The component's public fields, and the public properties of engine types, as the inspector shows them.</summary>
+    /// <summary>The component's public and [SerializeField] fields, and the public properties of engine types, as the inspector shows them.</summary>
     private static void Inspect(Component component)
     {
         Type type = component.GetType();
-        foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
-            output.WriteLine(field.Name + " = " + Describe(field.GetValue(component)));
+        foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            bool shown = field.IsPublic || (field.IsDefined(typeof(SerializeField)) && field.DeclaringType.Assembly != typeof(Component).Assembly);
+            if (shown)
+                output.WriteLine(field.Name + " = " + Describe(field.GetValue(component)));
+        }
         if (type.Assembly == typeof(Component).Assembly)
         {
             foreach (PropertyInfo property in type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))

@@ -149,6 +149,15 @@ public class RaceTests
         game.Do("wait 1");
         Assert.True(rb.transform.InverseTransformDirection(rb.velocity).z < -1f);
         game.Do("key DownArrow up");
+
+        // Lifted high with a roll, the car turns itself back toward level while in the air.
+        rb.position += Vector3.up * 30f;
+        rb.rotation = Quaternion.Euler(0f, rb.rotation.eulerAngles.y, 30f);
+        rb.velocity = Vector3.zero;
+        rb.angularVelocity = Vector3.zero;
+        game.Do("wait 1.5");
+        Assert.True(rb.position.y > 10f);
+        Assert.InRange(rb.rotation.eulerAngles.z, 1f, 25f);
     }
 
     [Fact]
