@@ -222,24 +222,13 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+        private static readonly Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
         private static HashSet<(Rigidbody, Collider)> touchingTriggers = new HashSet<(Rigidbody, Collider)>();
 
         internal static void Clear()
         {
             touchingTriggers.Clear();
-        }
-
-        private static List<(Collider collider, Shape shape)> LiveShapes(int layerMask)
-        {
-            List<(Collider, Shape)> shapes = new List<(Collider, Shape)>();
-            foreach (Collider c in Host.colliders)
-            {
-                if (c.Live && (layerMask & (1 << c.gameObject.layer)) != 0)
-                    shapes.Add((c, c.WorldShape()));
-            }
-            return shapes;
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
