@@ -35,8 +35,8 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// Ground, off-track areas, waypoints with their target speeds and trees; checkpoints for a
-    /// race, or walls at the edges for recording.
+    /// Ground, off-track areas, waypoints with their target speeds, trees and the parents of skid
+    /// marks and sparks; checkpoints for a race, or walls at the edges for recording.
     /// </summary>
     private static WaypointSpeeds BuildTrack(bool recording)
     {
@@ -88,6 +88,11 @@ public static partial class Scenes
             grass.AddComponent<BoxCollider>().size = new Vector3(20f, 1f, 20f);
             Node("Tree" + i, null, corner + new Vector3(0f, 10f, 0f)).AddComponent<TreePositioning>();
         }
+
+        GameObject skidMarks = Node("SkidMarks", null, Vector3.zero);
+        skidMarks.tag = "SkidMarksController";
+        skidMarks.AddComponent<Skidmarks>();
+        Node("SparksParent", null, Vector3.zero).tag = "SparksParent";
         return speeds;
     }
 
@@ -159,11 +164,6 @@ public static partial class Scenes
             result.starImages[i] = Ui("ResultStar" + i, result.raceStatsMenu.transform).AddComponent<Image>();
         result.grayStar = Assets.grayStar;
         result.yellowStar = Assets.yellowStar;
-
-        GameObject skidMarks = Node("SkidMarks", null, Vector3.zero);
-        skidMarks.tag = "SkidMarksController";
-        skidMarks.AddComponent<Skidmarks>();
-        Node("SparksParent", null, Vector3.zero).tag = "SparksParent";
 
         BeforeRace before = Node("BeforeRace", null, Vector3.zero).AddComponent<BeforeRace>();
         before.cameraFollow = follow;

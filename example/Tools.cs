@@ -16,10 +16,6 @@ public static partial class Scenes
     {
         Directory.CreateDirectory("TrainingData");
         WaypointSpeeds speeds = BuildTrack(true);
-        GameObject skidMarks = Node("SkidMarks", null, Vector3.zero);
-        skidMarks.tag = "SkidMarksController";
-        skidMarks.AddComponent<Skidmarks>();
-        Node("SparksParent", null, Vector3.zero).tag = "SparksParent";
         GameObject blackScreen = Ui("BlackScreen", null);
         blackScreen.tag = "BlackScreen";
         blackScreen.AddComponent<UnityEngine.UI.Image>().color = new Color(0f, 0f, 0f, 0f);

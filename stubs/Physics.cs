@@ -573,11 +573,7 @@ namespace UnityEngine
                     float closing = Vector3.Dot(va - vb, normal);
                     if (closing >= 0f)
                         continue;
-                    float k = inverseA + inverseB;
-                    if (moveA)
-                        k += Vector3.Dot(normal, Vector3.Cross(a.InverseInertia(Vector3.Cross(p - a.WorldCenterOfMass, normal)), p - a.WorldCenterOfMass));
-                    if (moveB)
-                        k += Vector3.Dot(normal, Vector3.Cross(b.InverseInertia(Vector3.Cross(p - b.WorldCenterOfMass, normal)), p - b.WorldCenterOfMass));
+                    float k = inverseA + inverseB + (moveA ? TurnResistance(a, p, normal) : 0f) + (moveB ? TurnResistance(b, p, normal) : 0f);
                     Vector3 impulse = normal * (-closing / k / points.Count);
                     if (moveA)
                         ApplyImpulse(a, impulse, p);
@@ -593,6 +589,13 @@ namespace UnityEngine
                 ContactPoint[] mirrored = points.ConvertAll(p => new ContactPoint { point = p, normal = -normal, thisCollider = cb }).ToArray();
                 events.Add((b, new Collision { collider = ca, contacts = mirrored, impulse = -total, relativeVelocity = -relative }));
             }
+        }
+
+        /// <summary>How much a body's turning adds to its response to an impulse along the normal at p.</summary>
+        private static float TurnResistance(Rigidbody rb, Vector3 p, Vector3 normal)
+        {
+            Vector3 arm = p - rb.WorldCenterOfMass;
+            return Vector3.Dot(normal, Vector3.Cross(rb.InverseInertia(Vector3.Cross(arm, normal)), arm));
         }
 
         private static void ApplyImpulse(Rigidbody rb, Vector3 impulse, Vector3 at)
