@@ -130,15 +130,34 @@ public static class Program
     {
         string[] parts = call.Split('.');
         object receiver = parts[0] == "GameObject" ? target : target.GetComponents<Component>().First(c => c.GetType().Name == parts[0]);
-        MethodInfo method = receiver.GetType().GetMethods().First(m => m.Name == parts[1] && m.GetParameters().Length == (argument == null ? 0 : 1));
-        object[] arguments = argument == null ? null : new[] { Convert.ChangeType(argument, method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
+        foreach (MethodInfo method in receiver.GetType().GetMethods().Where(m => m.Name == parts[1] && m.GetParameters().Length == (argument == null ? 0 : 1)))
+        {
+            object[] arguments = argument == null ? null : new[] { Converted(argument, method.GetParameters()[0].ParameterType) };
+            if (arguments != null && arguments[0] == null)
+                continue;
+            try
+            {
+                method.Invoke(receiver, arguments);
+            }
+            catch (TargetInvocationException e)
+            {
+                output.WriteLine(e.InnerException.GetType().Name + ": " + e.InnerException.Message);
+            }
+            return;
+        }
+        throw new ArgumentException("no " + call + " takes " + (argument == null ? "no argument" : "'" + argument + "'"));
+    }
+
+    /// <summary>The typed word as a value of the parameter's type: a string as typed, a number or bool converted; null when it can't be one.</summary>
+    private static object Converted(string word, Type type)
+    {
         try
         {
-            method.Invoke(receiver, arguments);
+            return typeof(IConvertible).IsAssignableFrom(type) ? Convert.ChangeType(word, type, CultureInfo.InvariantCulture) : null;
         }
-        catch (TargetInvocationException e)
+        catch (Exception e) when (e is FormatException || e is OverflowException)
         {
-            output.WriteLine(e.InnerException.GetType().Name + ": " + e.InnerException.Message);
+            return null;
         }
     }
 
