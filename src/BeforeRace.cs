@@ -57,7 +57,7 @@ public class BeforeRace : MonoBehaviour
                 // Rotates the marker about the axis perpendicular to both up vectors by the angle
                 // between them, so its up matches the ground normal while keeping its heading as
                 // close as possible.
-                startingPosition.Rotate(Vector3.Cross(hit.normal, startingPosition.up), angle, Space.Self);
+                startingPosition.Rotate(Vector3.Cross(startingPosition.up, hit.normal), angle, Space.World);
             }
         }
     }

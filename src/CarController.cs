@@ -237,7 +237,7 @@ public class CarController : MonoBehaviour
 
 				hitPointOfSprings[i] = hit.point;
 
-				if (useEffects)
+				if (useEffects && skidmarksController != null)
 				{
 					if (rb.velocity.magnitude > minimumSpeedForSkidMarks && Vector3.Angle(rb.transform.forward, rb.velocity) > minimumAngleForSkidMarks)
 					{

@@ -65,7 +65,7 @@ public class PositionTracker : MonoBehaviour
                     positionalScore = GetPositionalScore();
                     // The race is finished once numberOfLaps laps have been completed after that
                     // first crossing.
-                    if (currentLap == 1 + onScreenUI.numberOfLaps)
+                    if (onScreenUI != null && currentLap == 1 + onScreenUI.numberOfLaps)
                     {
                         ResultPage rp = ResultPage.singleton;
                         rp.AddCarTime(onScreenUI.GetTimeAsString());

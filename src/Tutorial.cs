@@ -39,6 +39,11 @@ public class Tutorial : MonoBehaviour
             yield return new WaitForSeconds(0.1f);
             tapAnywhereText.text = "Tap anywhere to proceed";
 
+            // A press still held from the page before must be let go first.
+            while (Input.touchCount > 0 || Input.GetMouseButton(0))
+            {
+                yield return null;
+            }
             while (Input.touchCount <= 0 && !Input.GetMouseButton(0))
             {
                 yield return null;

@@ -43,6 +43,19 @@ public class RaceTests
     }
 
     [Fact]
+    public void J10_ATiltedStartMarkerIsTurnedUprightKeepingItsHeading()
+    {
+        Game game = new Game("Level_0", Ready);
+        Transform marker = Game.Find("StartMarker5").transform;
+        Vector3 heading = marker.forward;
+        marker.rotation = marker.rotation * Quaternion.Euler(0f, 0f, 20f);
+        game.Do("wait 0.02");
+        Assert.InRange(Vector3.Angle(Vector3.up, marker.up), 0f, 0.5f);
+        Assert.InRange(Vector3.Angle(heading, marker.forward), 0f, 0.5f);
+        Assert.InRange(Vector3.Angle(Vector3.up, Player.transform.up), 0f, 0.5f);
+    }
+
+    [Fact]
     public void J11_CameraPansFadesFollowsAndCountsDownToTheStart()
     {
         Game game = new Game("Level_0", Ready);
@@ -87,12 +100,15 @@ public class RaceTests
         string first = instruction.text;
         Assert.Contains("TapText: Tap anywhere to proceed", game.Do("wait 1", "show"));
         Assert.Equal(first, instruction.text);
-        for (int page = 2; page <= 5; page++)
+        for (int page = 2; page <= 4; page++)
         {
             game.Do("touch 1", "wait 0.04", "touch 0", "wait 0.2");
             Assert.NotEqual(first, instruction.text);
             first = instruction.text;
         }
+        game.Do("touch 1", "wait 0.5", "touch 0", "wait 0.2");
+        Assert.NotEqual(first, instruction.text);
+        Assert.True(instruction.isActiveAndEnabled);
         game.Do("mouse 0 down", "wait 0.04", "mouse 0 up", "wait 0.1");
         Assert.False(instruction.isActiveAndEnabled);
         Assert.Equal(1, PlayerPrefs.GetInt("isFirstGame"));
@@ -228,6 +244,19 @@ public class RaceTests
     }
 
     [Fact]
+    public void J16_WithoutASkidMarkManagerASkiddingCarStillRunsItsPhysics()
+    {
+        Game game = new Game("Level_0", Ready);
+        Game.Find("SkidMarks").tag = "Untagged";
+        game.Do(AfterGo);
+        Rigidbody rb = Player.GetComponent<Rigidbody>();
+        rb.velocity = rb.transform.right * 25f;
+        game.Do("wait 1");
+        Assert.DoesNotContain("Exception", game.Everything);
+        Assert.True(rb.velocity.magnitude < 15f);
+    }
+
+    [Fact]
     public void J17_RaceScreenShowsPlaceLapTimeLeadHealthAndLapBanner()
     {
         Game game = new Game("Level_0", Ready);
@@ -262,6 +291,17 @@ public class RaceTests
         game.Do("wait 0.1");
         Assert.Equal(1, tracker.lastCrossedCheckpoint);
         Assert.Equal(1, tracker.currentLap);
+    }
+
+    [Fact]
+    public void J18_ACarStartingOnTheLineCountsItsLapBeforeTheRaceScreenIsUp()
+    {
+        Game game = new Game("Level_0", Ready);
+        Game.Find("StartMarker5").transform.position = Game.Find("0").transform.position;
+        game.Do("wait 1");
+        Assert.False(Game.Find("OnScreenUI").activeSelf);
+        Assert.Equal(1, Player.GetComponent<PositionTracker>().currentLap);
+        Assert.DoesNotContain("Exception", game.Everything);
     }
 
     [Fact]
