@@ -25,6 +25,7 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
             Execute(line);
+        Host.Quit();
         Host.SavePrefs();
         return 0;
     }

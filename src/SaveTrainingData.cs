@@ -15,6 +15,8 @@ public class SaveTrainingData : MonoBehaviour
     public Rigidbody rb;
 
     float[] sensorInputs;
+    StreamWriter inputWriter;
+    StreamWriter outputWriter;
 
 
 
@@ -34,8 +36,8 @@ public class SaveTrainingData : MonoBehaviour
 
         // Line n of Inputs.txt pairs with line n of Outputs.txt. Pressing Return ends recording
         // and closes both files.
-        StreamWriter inputWriter = new StreamWriter("TrainingData/Inputs.txt");
-        StreamWriter outputWriter = new StreamWriter("TrainingData/Outputs.txt");
+        inputWriter = new StreamWriter("TrainingData/Inputs.txt");
+        outputWriter = new StreamWriter("TrainingData/Outputs.txt");
 
         while(!Input.GetKey(KeyCode.Return)) {
             if(SetInputData()) {
@@ -67,6 +69,12 @@ public class SaveTrainingData : MonoBehaviour
         inputWriter.Close();
         outputWriter.Close();
         Debug.Log("Training data saved.");
+    }
+
+    // Closes the files when recording is cut short before Return, so no sample is lost.
+    private void OnDestroy() {
+        if(inputWriter != null) inputWriter.Close();
+        if(outputWriter != null) outputWriter.Close();
     }
 
 

@@ -269,6 +269,7 @@ public class Scan3DCar : MonoBehaviour
                     }
                 }
             }
+            writer.WriteLine();
         }
         writer.Close();
     }

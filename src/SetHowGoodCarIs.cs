@@ -24,6 +24,8 @@ public class SetHowGoodCarIs : CarInput
 
     bool acceleratePhase = true;
 
+    bool spacePressed;
+
     // Start is called before the first frame update
     void Start()
     {
@@ -34,6 +36,11 @@ public class SetHowGoodCarIs : CarInput
         transform.position *= multiplier;
         startPosition = rb.position;
         carController.turnTorque += 8000;
+    }
+
+    // The key is caught each rendered frame, since a frame may run no physics step.
+    private void Update() {
+        spacePressed |= Input.GetKeyDown(KeyCode.Space);
     }
 
     private void FixedUpdate() {
@@ -58,7 +65,7 @@ public class SetHowGoodCarIs : CarInput
 
         // Space logs the result, adds 2000 turn torque and resets the car to its start pose, so
         // each run tests a stiffer turn.
-        if(Input.GetKeyDown(KeyCode.Space) && prevAngleOfTurn > 10) {
+        if(spacePressed && prevAngleOfTurn > 10) {
             Debug.Log("name = " + rb.name + ", turnDiameter = " + turnDiamter);
             carController.turnTorque += 2000;
             rb.transform.position = startPosition;
@@ -69,6 +76,7 @@ public class SetHowGoodCarIs : CarInput
             turnDiamter = 0;
             acceleratePhase = true;
         }
+        spacePressed = false;
     }
 
     public override float GetHorizontalInput() {

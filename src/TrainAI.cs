@@ -93,7 +93,9 @@ public class TrainAI : MonoBehaviour
             neuralNet.MakeFileOfVariables(totalCosts.Count);
         }
 
-        // Each pass resets totalCost at its start.
+        // Each pass resets totalCost at its start. The next pass starts a frame later, so passes
+        // that never yield don't nest without end.
+        yield return null;
         StartCoroutine(Train());
     }
 }

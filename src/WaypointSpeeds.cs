@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -13,10 +14,19 @@ public class WaypointSpeeds : MonoBehaviour
 	public Rigidbody rb;
 	public bool recording = false;
 	public static WaypointSpeeds singleton;
+	private bool leftClicked;
+	private bool rightClicked;
 
 	private void Start()
 	{
 		singleton = this;
+	}
+
+	// Clicks are caught each rendered frame, since a frame may run no physics step.
+	private void Update()
+	{
+		leftClicked |= Input.GetMouseButtonDown(0);
+		rightClicked |= Input.GetMouseButtonDown(1);
 	}
 
 	private void FixedUpdate()
@@ -24,19 +34,21 @@ public class WaypointSpeeds : MonoBehaviour
 		if (saveData == false)
 			return;
 
-		if (Input.GetMouseButtonDown(1) && recording == true)
+		if (rightClicked && recording == true)
 		{
 			recording = false;
+			// A waypoint that was never nearest to the car has no samples and takes the mean of
+			// the whole recording.
+			float meanSpeed = targetSpeeds.Sum() / numberOfSavedSpeedsPerTarget.Sum();
 			for (int i = 0; i < targetSpeeds.Length; i++)
 			{
 				Debug.Log(targetSpeeds[i] + " / " + numberOfSavedSpeedsPerTarget[i] + " == ");
-				// Turns each running sum into a mean. A waypoint never visited has a count of
-				// zero, so its float sum 0 divided by 0 gives NaN.
-				targetSpeeds[i] = targetSpeeds[i] / numberOfSavedSpeedsPerTarget[i];
+				// Turns each running sum into a mean.
+				targetSpeeds[i] = numberOfSavedSpeedsPerTarget[i] == 0 ? meanSpeed : targetSpeeds[i] / numberOfSavedSpeedsPerTarget[i];
 				Debug.Log(targetSpeeds[i]);
 			}
 		}
-		else if (Input.GetMouseButtonDown(0) && recording == false)
+		else if (leftClicked && recording == false)
 		{
 			recording = true;
 			// A left click starts a fresh recording. The old sums and counts are thrown away and
@@ -46,6 +58,7 @@ public class WaypointSpeeds : MonoBehaviour
 
 
 		}
+		leftClicked = rightClicked = false;
 
 		if (saveData == true && recording == true)
 		{

@@ -14,23 +14,24 @@ public class ToolTests
     {
         Game game = new Game("Recording");
         WaypointSpeeds speeds = Game.Get<WaypointSpeeds>("WaypointParent");
-        game.Do("wait 1", "mouse 0 down", "wait 0.02", "mouse 0 up");
+        game.Do("wait 1", "mouse 0 down", "wait 0.04", "mouse 0 up");
         Assert.True(speeds.recording);
-        game.Do("wait 2");
+        game.Do("wait 2", "mouse 1 down", "wait 0.02");
         int[] counts = (int[])speeds.numberOfSavedSpeedsPerTarget.Clone();
-        Assert.Equal(101, counts.Sum());
+        Assert.Equal(102, counts.Sum());
         float[] sums = (float[])speeds.targetSpeeds.Clone();
-        string log = game.Do("mouse 1 down", "wait 0.02", "mouse 1 up");
+        string log = game.Do("wait 0.02", "mouse 1 up");
         Assert.False(speeds.recording);
         Assert.Contains(" / ", log);
+        Assert.Contains(0, counts);
         for (int i = 0; i < counts.Length; i++)
         {
             if (counts[i] == 0)
-                Assert.True(float.IsNaN(speeds.targetSpeeds[i]));
+                Assert.Equal(sums.Sum() / counts.Sum(), speeds.targetSpeeds[i], 3);
             else
                 Assert.Equal(sums[i] / counts[i], speeds.targetSpeeds[i], 3);
         }
-        Assert.InRange(speeds.targetSpeeds.Where(s => !float.IsNaN(s)).Max(), 10f, 40f);
+        Assert.InRange(speeds.targetSpeeds.Max(), 10f, 40f);
     }
 
     [Fact]
@@ -79,6 +80,16 @@ public class ToolTests
             Assert.Equal("1 1", outputs[i + 1]);
         }
         Assert.Contains(inputs, line => line.Split(' ').Any(ratio => float.Parse(ratio, CultureInfo.InvariantCulture) > 0.1f));
+    }
+
+    [Fact]
+    public void J22_TrainingDataRecordedSoFarIsKeptWhenTheSceneEndsBeforeReturn()
+    {
+        Game game = new Game("Recording");
+        game.Do("key UpArrow down", "wait 10.5", "load Menu", "key UpArrow up");
+        string[] inputs = File.ReadAllLines("TrainingData/Inputs.txt");
+        Assert.InRange(inputs.Length, 40, 60);
+        Assert.Equal(inputs.Length, File.ReadAllLines("TrainingData/Outputs.txt").Length);
     }
 
     private static void WriteTrainingData()
@@ -167,7 +178,7 @@ public class ToolTests
         Game game = new Game("TurnTest");
         CarController car = Game.Get<CarController>("TurnTestCar");
         game.Do("wait 6");
-        string log = game.Do("key Space down", "wait 0.02", "key Space up");
+        string log = game.Do("key Space down", "wait 0.04", "key Space up");
         float diameter = float.Parse(log.Split("turnDiameter = ")[1], CultureInfo.InvariantCulture);
         Assert.InRange(diameter, 20f, 80f);
         Assert.Equal(40000f + 8000f + 2000f, car.turnTorque);
