@@ -260,14 +260,14 @@ public class CarAiInput : CarInput
     /// so times past the threshold add nothing.
     /// </summary>
     float GetTurnAdjustmentFromNearbyCars() {
-        float temp = 0;
-        temp += Mathf.Lerp(1, 0, timeUntilCollission[0] / timeUntilCollissionThreshhold);
-        temp -= Mathf.Lerp(1, 0, timeUntilCollission[1] / timeUntilCollissionThreshhold);
-        temp += Mathf.Lerp(.5f, 0, timeUntilCollission[2] / timeUntilCollissionThreshhold);
-        temp -= Mathf.Lerp(.5f, 0, timeUntilCollission[3] / timeUntilCollissionThreshhold);
-        temp *= 2;
-        temp = Mathf.Clamp(temp, -1, 1);
-        return temp;
+        float turnAdjustment = 0;
+        turnAdjustment += Mathf.Lerp(1, 0, timeUntilCollission[0] / timeUntilCollissionThreshhold);
+        turnAdjustment -= Mathf.Lerp(1, 0, timeUntilCollission[1] / timeUntilCollissionThreshhold);
+        turnAdjustment += Mathf.Lerp(.5f, 0, timeUntilCollission[2] / timeUntilCollissionThreshhold);
+        turnAdjustment -= Mathf.Lerp(.5f, 0, timeUntilCollission[3] / timeUntilCollissionThreshhold);
+        turnAdjustment *= 2;
+        turnAdjustment = Mathf.Clamp(turnAdjustment, -1, 1);
+        return turnAdjustment;
     }
 
     /// <summary>

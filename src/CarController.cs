@@ -163,7 +163,7 @@ public class CarController : MonoBehaviour
 		{
 			if (Vector3.Distance(rb.position, lastWaypointPosition) > minimumDistanceBetweenWaypoints)
 			{
-				GameObject newWaypoint = Instantiate(wayPointObj, rb.position, Quaternion.Euler(0f, rb.rotation.eulerAngles.y, 0f), wayPointParent);
+				Instantiate(wayPointObj, rb.position, Quaternion.Euler(0f, rb.rotation.eulerAngles.y, 0f), wayPointParent);
 				lastWaypointPosition = rb.position;
 			}
 		}

@@ -373,18 +373,18 @@ public class ResultPage : MonoBehaviour
         // s step gives 0.1 and ten steps each way.
         while (enabled)
         {
-            float colorse = 0.0f;
-            while (colorse < 1.0f)
+            float alpha = 0.0f;
+            while (alpha < 1.0f)
             {
-                colorse += (1 / transitionTime) * Time.fixedDeltaTime;
-                behindPlayerTime.color = new Color(1.0f, 0.0f, 0.0f, colorse);
+                alpha += (1 / transitionTime) * Time.fixedDeltaTime;
+                behindPlayerTime.color = new Color(1.0f, 0.0f, 0.0f, alpha);
                 yield return new WaitForFixedUpdate();
             }
-            colorse = 1.0f;
-            while (colorse > 0f)
+            alpha = 1.0f;
+            while (alpha > 0f)
             {
-                colorse -= (1 / transitionTime) * Time.fixedDeltaTime;
-                behindPlayerTime.color = new Color(1.0f, 0.0f, 0.0f, colorse);
+                alpha -= (1 / transitionTime) * Time.fixedDeltaTime;
+                behindPlayerTime.color = new Color(1.0f, 0.0f, 0.0f, alpha);
                 yield return new WaitForFixedUpdate();
             }
         }

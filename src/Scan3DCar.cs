@@ -29,7 +29,7 @@ public class Scan3DCar : MonoBehaviour
         lengthOfSide = cubeParent.localScale.x;
         // Half-extents for OverlapBox, half a cell wide. With a side of 12.6 the cell is 0.1 and
         // the half-extent 0.05.
-        Vector3 smallCubeSize = new Vector3((lengthOfSide / (float) cubesPerSide) * 0.5f, (lengthOfSide / (float) cubesPerSide) * 0.5f, (lengthOfSide / (float)cubesPerSide) * 0.5f);
+        Vector3 smallCubeSize = new Vector3((lengthOfSide / cubesPerSide) * 0.5f, (lengthOfSide / cubesPerSide) * 0.5f, (lengthOfSide / cubesPerSide) * 0.5f);
 
         containsCube = new bool[cubesPerSide, cubesPerSide, cubesPerSide];
         smallCubes = new GameObject[cubesPerSide, cubesPerSide, cubesPerSide];
@@ -89,7 +89,7 @@ public class Scan3DCar : MonoBehaviour
                     {
                         Vector3 positionOfSmallCube = GetPositionOfSmallCube(i, j, k);
                         smallCubes[i, j, k] = Instantiate(cubeToSpawn, positionOfSmallCube, Quaternion.identity, cubeParent);
-                        smallCubes[i, j, k].transform.localScale = (new Vector3(0.5f, 0.5f, 0.5f) / (float)cubesPerSide);
+                        smallCubes[i, j, k].transform.localScale = (new Vector3(0.5f, 0.5f, 0.5f) / cubesPerSide);
                     }
                 }
             }
@@ -111,7 +111,7 @@ public class Scan3DCar : MonoBehaviour
             {
                 Vector3 positionOfSmallCube = GetPositionOfSmallCube(cubesPerSide / 2, cubesPerSide / 2, i);
                 smallCubes[cubesPerSide / 2, cubesPerSide / 2, i] = Instantiate(cubeToSpawn, positionOfSmallCube, Quaternion.identity, cubeParent);
-                smallCubes[cubesPerSide / 2, cubesPerSide / 2, i].transform.localScale = (new Vector3(0.5f, 0.5f, 0.5f) / (float)cubesPerSide) / 2.0f;
+                smallCubes[cubesPerSide / 2, cubesPerSide / 2, i].transform.localScale = (new Vector3(0.5f, 0.5f, 0.5f) / cubesPerSide) / 2.0f;
             }
         }
     }
@@ -155,9 +155,9 @@ public class Scan3DCar : MonoBehaviour
         Vector3 positionOfCenter = cubeParent.position;
         // Grid points run from one face to the other with spacing side/125, so index 0 and index
         // 125 lie on the faces. The cube size uses side/126.
-        Vector3 positionOfSmallCube = new Vector3(positionOfCenter.x - lengthOfSide / 2.0f + (((float)x) / ((float)(cubesPerSide - 1))) * lengthOfSide,
-                                                  positionOfCenter.y - lengthOfSide / 2.0f + (((float)y) / ((float)(cubesPerSide - 1))) * lengthOfSide,
-                                                  positionOfCenter.z - lengthOfSide / 2.0f + (((float)z) / ((float)(cubesPerSide - 1))) * lengthOfSide);
+        Vector3 positionOfSmallCube = new Vector3(positionOfCenter.x - lengthOfSide / 2.0f + ((float)x / (cubesPerSide - 1)) * lengthOfSide,
+                                                  positionOfCenter.y - lengthOfSide / 2.0f + ((float)y / (cubesPerSide - 1)) * lengthOfSide,
+                                                  positionOfCenter.z - lengthOfSide / 2.0f + ((float)z / (cubesPerSide - 1)) * lengthOfSide);
         return positionOfSmallCube;
     }
 
