@@ -16,7 +16,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J1_TitleIsTypedLetterByLetterAfterItsWait()
+    public void TitleIsTypedLetterByLetterAfterItsWait()
     {
         Game game = new Game("Menu");
         Assert.DoesNotContain("TitleText", game.Do("wait 0.4", "show"));
@@ -25,7 +25,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J2_ArrowsStepThroughTheCarsInPriceOrderAndWrap()
+    public void ArrowsStepThroughTheCarsInPriceOrderAndWrap()
     {
         Game game = new Game("Menu");
         Assert.Contains("CarName: Car16\n", game.Do("wait 0.02", "show"));
@@ -48,7 +48,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J3_StatBarsMoveTowardTheSelectedCarsRatios()
+    public void StatBarsMoveTowardTheSelectedCarsRatios()
     {
         Game game = new Game("Menu", "currentlySelectedCar = 3\n");
         CarManager manager = Game.Get<CarManager>("CarManager");
@@ -66,7 +66,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J4_UpgradesAreBoughtUntilTheLastAndTheMenuSlidesInAndOut()
+    public void UpgradesAreBoughtUntilTheLastAndTheMenuSlidesInAndOut()
     {
         Game game = new Game("Menu", "amountOfCash = 5000\n");
         RectTransform menu = Game.Get<RectTransform>("UpgradeMenu");
@@ -93,7 +93,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J5_DifficultyButtonsShowTheirShareOfStarsAndSaveTheChoice()
+    public void DifficultyButtonsShowTheirShareOfStarsAndSaveTheChoice()
     {
         Game game = new Game("Menu", "0easystar0 = 1\n0easystar1 = 1\n5easystar2 = 1\n2hardstar0 = 1\n");
         string screen = game.Do("wait 0.02", "show");
@@ -107,7 +107,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J6_LevelListLocksByStarsAndLoadsUnlockedLevels()
+    public void LevelListLocksByStarsAndLoadsUnlockedLevels()
     {
         Game game = new Game("Menu", "numberOfStars = 6\ndifficulty = \"easy\"\n0easystar1 = 1\n");
         game.Do("wait 0.02", "click LevelList GameObject.SetActive true", "wait 0.02");
@@ -140,7 +140,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J7_DailyGiftPaysOnceADayAndClosesOnATap()
+    public void DailyGiftPaysOnceADayAndClosesOnATap()
     {
         Game game = new Game("Menu", GiftDate(DateTime.Now.AddDays(-1)) + "amountOfCash = 100\n");
         TextMeshProUGUI text = Game.Get<TextMeshProUGUI>("GiftText");
@@ -173,7 +173,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J8_StoreAnswersUnpaidAndOnlyACompletedPurchaseAddsCash()
+    public void StoreAnswersUnpaidAndOnlyACompletedPurchaseAddsCash()
     {
         Game game = new Game("Menu", "amountOfCash = 7\n");
         string printed = game.Do("wait 0.02", "click Shop IAPHandler.PurchaseCASH_57_500");
@@ -190,7 +190,7 @@ public class MenuTests
     [InlineData(ShowResult.Finished, 3010)]
     [InlineData(ShowResult.Skipped, 10)]
     [InlineData(ShowResult.Failed, 10)]
-    public void J9_RewardedAdPaysOnlyForAFinishedView(ShowResult result, int cash)
+    public void RewardedAdPaysOnlyForAFinishedView(ShowResult result, int cash)
     {
         Game game = new Game("Menu", "amountOfCash = 10\n");
         Advertisement.nextResult = result;

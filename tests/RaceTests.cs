@@ -16,7 +16,7 @@ public class RaceTests
     private static float Radius(Vector3 p) => Mathf.Sqrt(p.x * p.x + p.z * p.z);
 
     [Fact]
-    public void J10_CarsAreSpawnedFrozenWithDifficultyAndUpgrades()
+    public void CarsAreSpawnedFrozenWithDifficultyAndUpgrades()
     {
         Game game = new Game("Menu", "isFirstGame = 1\namountOfCash = 5000\n");
         game.Do("wait 0.02", "click CarManager CarManager.UpgradeSelectedCarsEngine", "click CarManager CarManager.UpgradeSelectedCarsEngine",
@@ -43,7 +43,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void J10_ATiltedStartMarkerIsTurnedUprightKeepingItsHeading()
+    public void ATiltedStartMarkerIsTurnedUprightKeepingItsHeading()
     {
         Game game = new Game("Level_0", Ready);
         Transform marker = Game.Find("StartMarker5").transform;
@@ -56,7 +56,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void J11_CameraPansFadesFollowsAndCountsDownToTheStart()
+    public void CameraPansFadesFollowsAndCountsDownToTheStart()
     {
         Game game = new Game("Level_0", Ready);
         Transform camera = Game.Find("MainCamera").transform;
@@ -91,7 +91,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void J12_TutorialPagesMoveOnAtATapOnTheFirstRaceOnly()
+    public void TutorialPagesMoveOnAtATapOnTheFirstRaceOnly()
     {
         Game game = new Game("Level_0", "difficulty = \"easy\"\n");
         TextMeshProUGUI instruction = Game.Get<TextMeshProUGUI>("InstructionText");
@@ -121,7 +121,7 @@ public class RaceTests
     [Theory]
     [InlineData("click Ads UnityAdsScript.ShowRewardedAd2", 1.15f)]
     [InlineData("click MainCamera CameraFollow.GainExtraSpeed false", 1f)]
-    public void J13_HavingTroubleOfferGivesMoreForceOnlyForAWatchedAd(string answer, float factor)
+    public void HavingTroubleOfferGivesMoreForceOnlyForAWatchedAd(string answer, float factor)
     {
         Game game = new Game("Level_0", Ready + "gamesWithoutWin = 4\n");
         game.Do("wait 8");
@@ -137,7 +137,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void J14_TiltAndArrowsSteerAndATouchOrTheDownArrowBrakesThenReverses()
+    public void TiltAndArrowsSteerAndATouchOrTheDownArrowBrakesThenReverses()
     {
         Game game = new Game("Level_0", Ready);
         game.Do(AfterGo);
@@ -177,7 +177,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void J15_OpponentsLapTheWaypointsAndEaseOffWhileThePlayerTrails()
+    public void OpponentsLapTheWaypointsAndEaseOffWhileThePlayerTrails()
     {
         Game game = new Game("Level_0", Ready);
         game.Do(AfterGo, "key DownArrow down", "wait 30");
@@ -197,7 +197,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void J16_LeavingTheTrackFadesOutAndRespawnsAtTheNearestWaypointClearOfCars()
+    public void LeavingTheTrackFadesOutAndRespawnsAtTheNearestWaypointClearOfCars()
     {
         Game game = new Game("Level_0", Ready);
         game.Do(AfterGo, "wait 1");
@@ -220,7 +220,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void J16_HardHitsTakeHealthThatComesBackWithSparksAndSkidMarks()
+    public void HardHitsTakeHealthThatComesBackWithSparksAndSkidMarks()
     {
         Game game = new Game("Level_0", Ready);
         game.Do(AfterGo);
@@ -244,7 +244,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void J16_WithoutASkidMarkManagerASkiddingCarStillRunsItsPhysics()
+    public void WithoutASkidMarkManagerASkiddingCarStillRunsItsPhysics()
     {
         Game game = new Game("Level_0", Ready);
         Game.Find("SkidMarks").tag = "Untagged";
@@ -257,7 +257,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void J17_RaceScreenShowsPlaceLapTimeLeadHealthAndLapBanner()
+    public void RaceScreenShowsPlaceLapTimeLeadHealthAndLapBanner()
     {
         Game game = new Game("Level_0", Ready);
         string screen = game.Do(AfterGo, "wait 2", "show");
@@ -294,7 +294,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void J18_ACarStartingOnTheLineCountsItsLapBeforeTheRaceScreenIsUp()
+    public void ACarStartingOnTheLineCountsItsLapBeforeTheRaceScreenIsUp()
     {
         Game game = new Game("Level_0", Ready);
         Game.Find("StartMarker5").transform.position = Game.Find("0").transform.position;
@@ -305,7 +305,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void J18_J19_FinishHandsTheTimeToTheResultPageWhichPaysAndAwardsStars()
+    public void FinishHandsTheTimeToTheResultPageWhichPaysAndAwardsStars()
     {
         Game game = new Game("Level_0", Ready + "gamesWithoutWin = 2\n");
         game.Do(AfterGo, "tilt -0.18");

@@ -10,7 +10,7 @@ public class ToolTests
     private static Rigidbody Car => Game.Get<Rigidbody>("RecordingCar");
 
     [Fact]
-    public void J20_WaypointSpeedsRecordsTheMeanSpeedBetweenALeftAndARightClick()
+    public void WaypointSpeedsRecordsTheMeanSpeedBetweenALeftAndARightClick()
     {
         Game game = new Game("Recording");
         WaypointSpeeds speeds = Game.Get<WaypointSpeeds>("WaypointParent");
@@ -49,7 +49,7 @@ public class ToolTests
     }
 
     [Fact]
-    public void J21_DrivingLaysAWaypointEachTimeTheCarHasMovedTheSetDistance()
+    public void DrivingLaysAWaypointEachTimeTheCarHasMovedTheSetDistance()
     {
         Game game = new Game("Recording");
         game.Do("wait 3");
@@ -61,7 +61,7 @@ public class ToolTests
     }
 
     [Fact]
-    public void J22_TrainingDataIsRecordedWithItsMirrorUntilReturn()
+    public void TrainingDataIsRecordedWithItsMirrorUntilReturn()
     {
         Game game = new Game("Recording");
         Assert.DoesNotContain("Recording data.", game.Do("key UpArrow down", "key LeftArrow down", "wait 9.9"));
@@ -83,7 +83,7 @@ public class ToolTests
     }
 
     [Fact]
-    public void J22_TrainingDataRecordedSoFarIsKeptWhenTheSceneEndsBeforeReturn()
+    public void TrainingDataRecordedSoFarIsKeptWhenTheSceneEndsBeforeReturn()
     {
         Game game = new Game("Recording");
         game.Do("key UpArrow down", "wait 10.5", "load Menu", "key UpArrow up");
@@ -110,7 +110,7 @@ public class ToolTests
     }
 
     [Fact]
-    public void J23_TrainingPassesLowerTheCostAndSavedNetworksLoadBackTheSame()
+    public void TrainingPassesLowerTheCostAndSavedNetworksLoadBackTheSame()
     {
         Game game = new Game("Menu");
         WriteTrainingData();
@@ -148,7 +148,7 @@ public class ToolTests
     }
 
     [Fact]
-    public void J24_ScanFillsTheGridWritesItsLayersAndShowsOneLayerAtATime()
+    public void ScanFillsTheGridWritesItsLayersAndShowsOneLayerAtATime()
     {
         Game game = new Game("Scan");
         game.Do("wait 0.02");
@@ -173,7 +173,7 @@ public class ToolTests
     }
 
     [Fact]
-    public void J25_TurnTestLogsTheTurnDiameterAndStartsAgainWithMoreTorque()
+    public void TurnTestLogsTheTurnDiameterAndStartsAgainWithMoreTorque()
     {
         Game game = new Game("TurnTest");
         CarController car = Game.Get<CarController>("TurnTestCar");
