@@ -200,8 +200,8 @@ public class CameraFollow : MonoBehaviour
         GameObject[] carObjects = GameObject.FindGameObjectsWithTag("Car");
         foreach (GameObject carObject in carObjects)
         {
-            Rigidbody rb2 = carObject.GetComponent<Rigidbody>();
-            rb2.constraints = RigidbodyConstraints.None;
+            Rigidbody rbCar = carObject.GetComponent<Rigidbody>();
+            rbCar.constraints = RigidbodyConstraints.None;
             CarController cc = carObject.GetComponent<CarController>();
             cc.carInput = carObject.GetComponent<CarAiInput>();
         }
